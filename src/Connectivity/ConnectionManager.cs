@@ -17,11 +17,10 @@ using ZalbeLor.Connectivity.NativeWifi;
 using ZalbeLor.Connectivity.WiFiProfiling;
 using ZalbeLor.Connectivity.Wispr;
 using ZalbeLor.ProgramResources;
-using ZalbeLor.SingleInstance;
 using ZalbeLor.UpdateManagement;
 using ZalbeLor.Utils;
 using Microsoft.Win32;
-using Ninject.Core;
+using Ninject;
 using NLog;
 using WlanClient = ZalbeLor.Connectivity.NativeWifi.WlanClient;
 using System.IO;
@@ -718,10 +717,10 @@ namespace ZalbeLor.Connectivity
                     }
                 }
                 Logger.Debug("Response contains redirect. Finalizing connection refresh with redirect status");
-                // wisprXml may be null here. A true result from UpdateWisprConfig marks the
-                // network as limited rather than logged out.
+                // wisprXml may be null here. A login URL found by UpdateWisprConfig means the
+                // network requires login; without one the venue has a problem.
                 FinalizeInternetCheckResult(
-                    _wisprClient.UpdateWisprConfig(wisprXml) ? ConnectionStatus.WifiCloudLimited : ConnectionStatus.WifiCloudLoggedOut,
+                    _wisprClient.UpdateWisprConfig(wisprXml) ? ConnectionStatus.WifiCloudRequiresLogin : ConnectionStatus.WifiCloudProblemWithVenue,
                     InternetStatus.Redirect, _wisprClient.LoginIsPossible());
                 webResponse.Close();
                 HttpRequestReset.Set();
@@ -939,11 +938,19 @@ namespace ZalbeLor.Connectivity
 
         public static string GetDefaultBrowser()
         {
+            return GetRegisteredProgram(@"HTTP\shell\open\command");
+        }
+
+        /// <summary>
+        /// The program that the registry names under an open command key of HKEY_CLASSES_ROOT.
+        /// </summary>
+        public static string GetRegisteredProgram(string commandKey)
+        {
             RegistryKey browserKey = null;
             try
             {
                 browserKey =
-                    Registry.ClassesRoot.OpenSubKey(@"HTTP\shell\open\command", false);
+                    Registry.ClassesRoot.OpenSubKey(commandKey, false);
                 // Takes the default value of the HTTP open command, lowercased with quotes
                 // removed, and cuts it after the last ".exe". Example: "\"c:\\b\\browser.exe\" --
                 // \"%1\"" gives "c:\\b\\browser.exe". A missing key or value throws to the caller.

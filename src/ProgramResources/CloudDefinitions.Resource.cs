@@ -9,14 +9,14 @@ namespace ZalbeLor.ProgramResources {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class CloudDefinitionUrls {
+    internal partial class CloudDefinitions {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal CloudDefinitionUrls() {
+        internal CloudDefinitions() {
         }
         
         /// <summary>
@@ -30,7 +30,7 @@ namespace ZalbeLor.ProgramResources {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // The base name must match the embedded resource name, including its
                     // namespace, or every lookup below fails.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("ZalbeLor.ProgramResources.CloudDefinitionUrls", typeof(CloudDefinitionUrls).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("ZalbeLor.ProgramResources.CloudDefinitionUrls", typeof(CloudDefinitions).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

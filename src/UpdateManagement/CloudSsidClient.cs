@@ -11,17 +11,6 @@ using System.Collections.Generic;
 
 namespace ZalbeLor.UpdateManagement
 {
-    delegate void CloudSsidClientCompletedEventHandler(object sender, List<CloudSsid> cloudSsiDs);
-    delegate void CloudSsidClientFailedEventHandler(object sender, string reason);
-
-    interface ISSIDClient {
-        event CloudSsidClientCompletedEventHandler Completed;
-        event CloudSsidClientFailedEventHandler Failed;
-        bool Busy { get; }
-        void Start();
-    }
-
-
     class CloudSsidClient : ISSIDClient
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();

@@ -1,5 +1,4 @@
 using System.Linq;
-using ZalbeLor.UpdateManagement.Json;
 
 namespace ZalbeLor.UpdateManagement
 {

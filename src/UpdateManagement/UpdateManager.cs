@@ -10,7 +10,7 @@ using ZalbeLor.Connectivity;
 using ZalbeLor.ProgramResources;
 using ZalbeLor.Utils;
 using NLog;
-using Ninject.Core;
+using Ninject;
 using ZalbeLor.Properties;
 using ZalbeLor.UpdateManagement.UpdateResponses;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using System.Linq;
-using ZalbeLor.VenueManagement.Json;
 
 namespace ZalbeLor.VenueManagement
 {

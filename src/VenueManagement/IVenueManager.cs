@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Net.NetworkInformation;
-using ZalbeLor.VenueManagement.Json;
 using ZalbeLor.VenueManagement.PhoneNumbers;
 
 

@@ -193,4 +193,44 @@ namespace ZalbeLor.Connectivity.NativeWifi
         /// </summary>
         Invalid
     }
+
+    /// <summary>
+    /// WLAN_INTERFACE_STATE
+    /// </summary>
+    public enum WlanInterfaceState
+    {
+        NotReady = 0,
+        Connected = 1,
+        AdHocNetworkFormed = 2,
+        Disconnecting = 3,
+        Disconnected = 4,
+        Associating = 5,
+        Discovering = 6,
+        Authenticating = 7
+    }
+
+    /// <summary>
+    /// DOT11_AUTH_ALGORITHM
+    /// </summary>
+    public enum Dot11AuthAlgorithm : uint
+    {
+        IEEE80211_Open = 1,
+        IEEE80211_SharedKey = 2,
+        WPA = 3,
+        WPA_PSK = 4,
+        WPA_None = 5,
+        RSNA = 6,
+        RSNA_PSK = 7,
+        IHV_Start = 0x80000000,
+        IHV_End = 0xffffffff
+    }
+
+    /// <summary>
+    /// WLAN_REASON_CODE
+    /// </summary>
+    public enum WlanReasonCode
+    {
+        Success = 0,
+        Unknown = 0x10001
+    }
 }

@@ -3,7 +3,7 @@ using System.Net;
 using System.Text;
 using ZalbeLor.ProgramResources;
 using ZalbeLor.Utils;
-using Ninject.Core;
+using Ninject;
 using NLog;
 using ZalbeLor.Properties;
 
