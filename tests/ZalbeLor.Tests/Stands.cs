@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Ninject;
+using Xunit;
+using ZalbeLor.Properties;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ZalbeLor.Tests
+{
+    /// <summary>
+    /// Runs the stand-ins of stubs/ for one test: the network server (as the program's proxy) on a
+    /// copy of its data, the Wi-Fi state file, the log of the browser and mail-client stand-ins,
+    /// and the program's classes as its Ninject module joins them.
+    /// </summary>
+    public class Stands : IDisposable
+    {
+        public static readonly string Top = FindTop(Path.GetDirectoryName(new Uri(typeof (Stands).Assembly.CodeBase).LocalPath));
+        public readonly string DataDir;
+        public readonly string WifiStateFile;
+        public readonly string StandInLog;
+        public readonly IKernel Kernel;
+        private static readonly ConcurrentBag<string> Answered = new ConcurrentBag<string>();
+        private Process _server;
+
+        public Stands(string wifiState = "connected=ZalbeLor Free WiFi\n")
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "zalbelor-test-" + Guid.NewGuid().ToString("N"));
+            DataDir = Path.Combine(dir, "data");
+            Directory.CreateDirectory(DataDir);
+            foreach (string file in Directory.GetFiles(Path.Combine(Top, "stubs", "network", "data")))
+            {
+                File.Copy(file, Path.Combine(DataDir, Path.GetFileName(file)));
+            }
+            WifiStateFile = Path.Combine(dir, "wifi-state.txt");
+            File.WriteAllText(WifiStateFile, wifiState);
+            StandInLog = Path.Combine(dir, "stand-ins.log");
+            Environment.SetEnvironmentVariable("ZALBELOR_WIFI_STATE", WifiStateFile);
+            Environment.SetEnvironmentVariable("ZALBELOR_STAND_IN_LOG", StandInLog);
+            Settings.Default.ValidSSIDList = new StringCollection();
+            Settings.Default.LastIdentifiedLoginUrl = null;
+            Settings.Default.LastIdentifiedLogoutUrl = null;
+            Settings.Default.LastAppUpdateDecline = DateTime.MinValue;
+            StartServer();
+            Kernel = new StandardKernel(new ZalbeLorModule());
+        }
+
+        public void StartServer()
+        {
+            int port = FreePort();
+            _server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
+                                                         Path.Combine(Top, "stubs", "network", "server.py") + " " + port + " " + DataDir)
+                                        {UseShellExecute = false, RedirectStandardError = true});
+            _server.ErrorDataReceived += (sender, e) => { };
+            _server.BeginErrorReadLine();
+            WaitForPort(port);
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+        }
+
+        public void StopServer()
+        {
+            if (!_server.HasExited)
+            {
+                _server.Kill();
+                _server.WaitForExit();
+            }
+        }
+
+        /// <summary>
+        /// What the browser and mail-client stand-ins were asked to open, waiting for the first.
+        /// </summary>
+        public string[] Opened()
+        {
+            for (int i = 0; i < 100 && !File.Exists(StandInLog); i++)
+            {
+                Thread.Sleep(100);
+            }
+            return File.Exists(StandInLog) ? File.ReadAllLines(StandInLog) : new string[0];
+        }
+
+        /// <summary>
+        /// Answers the next dialog with this title as a person would: keys go to its default
+        /// button (Return: Yes or OK), or to the next one first (Tab Return: No). Mono leaves an
+        /// answered dialog's window behind, so each window is answered once.
+        /// </summary>
+        public static Task Answer(string title, string keys = "Return")
+        {
+            return Task.Run(() =>
+            {
+                for (int i = 0; i < 200; i++)
+                {
+                    string window = Run("xdotool", "search --name \"" + title + "\"").Split('\n')
+                                       .FirstOrDefault(line => line.Length > 0 && !Answered.Contains(line));
+                    if (window != null)
+                    {
+                        Answered.Add(window);
+                        Thread.Sleep(300);
+                        Run("xdotool", "key --window " + window + " " + keys);
+                        return;
+                    }
+                    Thread.Sleep(100);
+                }
+                throw new TimeoutException("No dialog " + title);
+            });
+        }
+
+        public void Dispose()
+        {
+            Kernel.Dispose();
+            StopServer();
+            // The Wi-Fi state file stays: a change to it would start a status check in a
+            // ConnectionManager whose events nobody handles any more.
+            Directory.Delete(DataDir, true);
+        }
+
+        private static string Run(string program, string arguments)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo(program, arguments)
+                                                       {UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true}))
+            {
+                process.ErrorDataReceived += (sender, e) => { };
+                process.BeginErrorReadLine();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint) listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static void WaitForPort(int port)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port))
+                    {
+                        return;
+                    }
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            throw new TimeoutException("The network stand-in did not start");
+        }
+
+        private static string FindTop(string dir)
+        {
+            while (!Directory.Exists(Path.Combine(dir, "stubs")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            }
+            return dir;
+        }
+    }
+
+    /// <summary>
+    /// The events a test waits for, in the order they were raised, each under its event's name.
+    /// </summary>
+    public class Events : BlockingCollection<Tuple<string, object>>
+    {
+        public void Add(string name, object args)
+        {
+            Add(Tuple.Create(name, args));
+        }
+
+        public T Next<T>(string name)
+        {
+            Tuple<string, object> next;
+            Assert.True(TryTake(out next, 20000), "No event: expected " + name);
+            Assert.Equal(name, next.Item1);
+            return (T) next.Item2;
+        }
+    }
+}

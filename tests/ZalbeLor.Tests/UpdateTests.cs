@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Ninject;
+using Xunit;
+using ZalbeLor.Properties;
+using ZalbeLor.UpdateManagement;
+
+namespace ZalbeLor.Tests
+{
+    public class UpdateTests
+    {
+        /// <summary>
+        /// The update manager as the program's module makes it, with the SSID client's outcome
+        /// recorded after the update manager has handled it.
+        /// </summary>
+        private static IUpdateManager Start(Stands stands, Events events)
+        {
+            var updateManager = stands.Kernel.Get<IUpdateManager>();
+            var ssidClient = stands.Kernel.Get<ISSIDClient>();
+            ssidClient.Completed += (sender, ssids) => events.Add("SsidsCompleted", ssids);
+            ssidClient.Failed += (sender, reason) => events.Add("SsidsFailed", reason);
+            return updateManager;
+        }
+
+        [Fact]
+        public void SsidListIsSaved()
+        {
+            using (var stands = new Stands())
+            {
+                var events = new Events();
+                IUpdateManager updateManager = Start(stands, events);
+                File.Delete(Path.Combine(stands.DataDir, "appcast.xml"));
+
+                updateManager.CheckForUpdateAsBackgroundProcess(true);
+
+                events.Next<object>("SsidsCompleted");
+                Assert.Equal(new[] {"ZalbeLor Free WiFi", "ZalbeLor Hotel", "ZalbeLor Lounge"},
+                             Settings.Default.ValidSSIDList.Cast<string>());
+            }
+        }
+
+        [Fact]
+        public void UpdateIsOfferedAndOpenedInTheBrowser()
+        {
+            using (var stands = new Stands())
+            {
+                IUpdateManager updateManager = Start(stands, new Events());
+
+                var answered = Stands.Answer("Update available");
+                updateManager.CheckForUpdateAsBackgroundProcess(true);
+                answered.Wait();
+
+                Assert.Contains("browser stand-in opens: http://www.portal-operator.example/download/ZalbeLor-2.0.0.msi",
+                                stands.Opened());
+                Assert.Equal(DateTime.MinValue, Settings.Default.LastAppUpdateDecline);
+
+                // Declined, the update is recorded as declined.
+                answered = Stands.Answer("Update available", "Tab Return");
+                updateManager.CheckForUpdateAsBackgroundProcess(true);
+                answered.Wait();
+                for (int i = 0; i < 50 && Settings.Default.LastAppUpdateDecline == DateTime.MinValue; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.True(DateTime.Now - Settings.Default.LastAppUpdateDecline < TimeSpan.FromMinutes(1));
+            }
+        }
+
+        [Fact]
+        public void FailedChecksKeepWhatWasThere()
+        {
+            using (var stands = new Stands())
+            {
+                var events = new Events();
+                IUpdateManager updateManager = Start(stands, events);
+                File.WriteAllText(Path.Combine(stands.DataDir, "ssids.json"), "[]");
+                File.Delete(Path.Combine(stands.DataDir, "appcast.xml"));
+
+                // A check the user did not ask for says that no update could be had.
+                var answered = Stands.Answer("No update");
+                updateManager.CheckForUpdateAsBackgroundProcess(false);
+
+                Assert.Equal("No SSIDs Found", events.Next<string>("SsidsFailed"));
+                Assert.Empty(Settings.Default.ValidSSIDList);
+                answered.Wait();
+
+                // With the server gone the SSID list cannot be fetched.
+                stands.StopServer();
+                updateManager.CheckForUpdateAsBackgroundProcess(true);
+                Assert.Equal("Network error", events.Next<string>("SsidsFailed"));
+            }
+        }
+    }
+}
