@@ -68,7 +68,7 @@ namespace ZalbeLor.VenueManagement
                     }
                     else
                     {
-                        url += "Venue";
+                        url += marker.Label;
                     }
                     // The location must follow the "|" style parts.
                     url += "|" + marker.Location.ToString();
