@@ -79,7 +79,7 @@ namespace ZalbeLor.Tests
         /// </summary>
         public string[] Opened()
         {
-            for (int i = 0; i < 100 && !File.Exists(StandInLog); i++)
+            for (int i = 0; i < 100 && !(File.Exists(StandInLog) && new FileInfo(StandInLog).Length > 0); i++)
             {
                 Thread.Sleep(100);
             }
@@ -143,7 +143,7 @@ namespace ZalbeLor.Tests
             return port;
         }
 
-        private static void WaitForPort(int port)
+        public static void WaitForPort(int port)
         {
             for (int i = 0; i < 100; i++)
             {
