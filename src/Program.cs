@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Windows.Forms;
 using Ninject;
 using Ninject.Modules;
 using ZalbeLor.Connectivity;
@@ -43,6 +44,9 @@ namespace ZalbeLor
         [STAThread]
         static void Main()
         {
+            // The main thread reads commands and runs no message loop: a dialog shown on it must not
+            // make it the thread that asynchronous downloads complete on.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             using (IKernel kernel = new StandardKernel(new ZalbeLorModule()))
             {
                 var connectionManager = kernel.Get<IConnectionManager>();
