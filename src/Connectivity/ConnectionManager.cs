@@ -951,7 +951,7 @@ namespace ZalbeLor.Connectivity
             {
                 browserKey =
                     Registry.ClassesRoot.OpenSubKey(commandKey, false);
-                // Takes the default value of the HTTP open command, lowercased with quotes
+                // Takes the default value of the open command, lowercased with quotes
                 // removed, and cuts it after the last ".exe". Example: "\"c:\\b\\browser.exe\" --
                 // \"%1\"" gives "c:\\b\\browser.exe". A missing key or value throws to the caller.
                 string path = browserKey.GetValue(null).ToString().ToLower(CultureInfo.InvariantCulture).Replace("\"", "");
