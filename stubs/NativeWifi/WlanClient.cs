@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 
 namespace ZalbeLor.Connectivity.NativeWifi
@@ -47,14 +46,18 @@ namespace ZalbeLor.Connectivity.NativeWifi
         {
             private readonly string _stateFile;
             private readonly Dictionary<string, string> _profiles = new Dictionary<string, string>();
-            private readonly Timer _stateFileWatch;
+            private readonly FileSystemWatcher _stateFileWatch;
             private string _lastState;
 
             internal WlanInterface(string stateFile)
             {
                 _stateFile = stateFile;
                 _lastState = ReadState();
-                _stateFileWatch = new Timer(CheckStateFile, null, 500, 500);
+                _stateFileWatch = new FileSystemWatcher(Path.GetDirectoryName(Path.GetFullPath(stateFile)), Path.GetFileName(stateFile));
+                _stateFileWatch.Changed += CheckStateFile;
+                _stateFileWatch.Created += CheckStateFile;
+                _stateFileWatch.Deleted += CheckStateFile;
+                _stateFileWatch.EnableRaisingEvents = true;
             }
 
             public event WlanConnectionNotificationEventHandler WlanConnectionNotification;
@@ -141,7 +144,7 @@ namespace ZalbeLor.Connectivity.NativeWifi
                 return ssidStruct;
             }
 
-            private void CheckStateFile(object state)
+            private void CheckStateFile(object sender, FileSystemEventArgs e)
             {
                 string current = ReadState();
                 if (current == _lastState)
