@@ -8,7 +8,12 @@ dir=/tmp/zalbelor-stand-ins
 mkdir -p $dir
 ln -sf "$here/browser.exe" $dir/browser.exe
 ln -sf "$here/mailclient.exe" $dir/mailclient.exe
-csharp -e "
+# Mono's registry saves a changed key from a timer, and the C# shell can die on that timer as it
+# exits (a fatal ThreadAbortException), so a failed registration is tried again.
+register() {
+  csharp -e "
 Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@\"HTTP\shell\open\command\").SetValue(null, \"\\\"$dir/browser.exe\\\" -nomerge \\\"%1\\\"\");
 Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@\"mailto\shell\open\command\").SetValue(null, \"\\\"$dir/mailclient.exe\\\" \\\"%1\\\"\");
 "
+}
+register 2>/dev/null || register 2>/dev/null || register
