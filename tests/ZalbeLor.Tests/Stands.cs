@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Ninject;
 using Xunit;
 using ZalbeLor.Properties;
@@ -28,8 +29,14 @@ namespace ZalbeLor.Tests
         public readonly string WifiStateFile;
         public readonly string StandInLog;
         public readonly IKernel Kernel;
-        private static readonly ConcurrentBag<string> Answered = new ConcurrentBag<string>();
         private Process _server;
+
+        static Stands()
+        {
+            // As the program's start does: the dialogs shown on the tests' worker threads must not
+            // make the tests' own thread the one that asynchronous downloads complete on.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+        }
 
         public Stands(string wifiState = "connected=ZalbeLor Free WiFi\n")
         {
@@ -87,26 +94,29 @@ namespace ZalbeLor.Tests
         }
 
         /// <summary>
-        /// Answers the next dialog with this title as a person would: keys go to its default
-        /// button (Return: Yes or OK), or to the next one first (Tab Return: No). Mono leaves an
-        /// answered dialog's window behind, so each window is answered once.
+        /// Answers the dialog with this title as a person would: keys go to its default button
+        /// (Return: Yes or OK), or to the next one first (Tab Return: No), until it is gone.
         /// </summary>
         public static Task Answer(string title, string keys = "Return")
         {
             return Task.Run(() =>
             {
-                for (int i = 0; i < 200; i++)
+                bool answered = false;
+                for (int i = 0; i < 100; i++)
                 {
-                    string window = Run("xdotool", "search --name \"" + title + "\"").Split('\n')
-                                       .FirstOrDefault(line => line.Length > 0 && !Answered.Contains(line));
-                    if (window != null)
+                    string window = Run("xdotool", "search --onlyvisible --name \"" + title + "\"").Split('\n')
+                                       .FirstOrDefault(line => line.Length > 0);
+                    if (window == null && answered)
                     {
-                        Answered.Add(window);
-                        Thread.Sleep(300);
-                        Run("xdotool", "key --window " + window + " " + keys);
                         return;
                     }
-                    Thread.Sleep(100);
+                    if (window != null)
+                    {
+                        Thread.Sleep(300);
+                        Run("xdotool", "key --window " + window + " " + keys);
+                        answered = true;
+                    }
+                    Thread.Sleep(200);
                 }
                 throw new TimeoutException("No dialog " + title);
             });

@@ -69,6 +69,23 @@ namespace ZalbeLor.Tests
         }
 
         [Fact]
+        public void NoUpdateIsSaidWhenTheUserAsks()
+        {
+            using (var stands = new Stands())
+            {
+                string appcast = Path.Combine(stands.DataDir, "appcast.xml");
+                File.WriteAllText(appcast, File.ReadAllText(appcast).Replace("2.0.0.0", "0.9.0.0").Replace("1.5.0.0", "0.8.0.0"));
+                IUpdateManager updateManager = Start(stands, new Events());
+
+                var answered = Stands.Answer("No update");
+                updateManager.CheckForUpdateAsBackgroundProcess(true);
+                answered.Wait();
+
+                Assert.False(File.Exists(stands.StandInLog));
+            }
+        }
+
+        [Fact]
         public void FailedChecksKeepWhatWasThere()
         {
             using (var stands = new Stands())
@@ -85,6 +102,10 @@ namespace ZalbeLor.Tests
                 Assert.Equal("No SSIDs Found", events.Next<string>("SsidsFailed"));
                 Assert.Empty(Settings.Default.ValidSSIDList);
                 answered.Wait();
+
+                File.WriteAllText(Path.Combine(stands.DataDir, "ssids.json"), "<html>Log in</html>");
+                updateManager.CheckForUpdateAsBackgroundProcess(true);
+                Assert.Equal("Error parsing SSIDs", events.Next<string>("SsidsFailed"));
 
                 // With the server gone the SSID list cannot be fetched.
                 stands.StopServer();
