@@ -33,8 +33,8 @@ namespace ZalbeLor.Tests
 
         static Stands()
         {
-            // As the program's start does: the dialogs shown on the tests' worker threads must not
-            // make the tests' own thread the one that asynchronous downloads complete on.
+            // Windows Forms starts on the tests' thread, as in the program's start: started first
+            // by a dialog on a worker thread, it was seen to fail now and then under Mono.
             WindowsFormsSynchronizationContext.AutoInstall = false;
         }
 
@@ -60,7 +60,7 @@ namespace ZalbeLor.Tests
             Kernel = new StandardKernel(new ZalbeLorModule());
         }
 
-        public void StartServer()
+        private void StartServer()
         {
             int port = FreePort();
             _server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
