@@ -38,11 +38,14 @@ namespace ZalbeLor.Tests
                     stands.Kernel.Get<IFeedbackManager>().sendEmailWithSmtp(VenueFeedback());
 
                     var message = new StringBuilder();
-                    string line;
-                    while ((line = smtpServer.StandardOutput.ReadLine()) != null && !line.Contains("END MESSAGE"))
+                    new Background("the message at the SMTP server", () =>
                     {
-                        message.AppendLine(line);
-                    }
+                        string line;
+                        while ((line = smtpServer.StandardOutput.ReadLine()) != null && !line.Contains("END MESSAGE"))
+                        {
+                            message.AppendLine(line);
+                        }
+                    }).Wait();
                     Assert.Contains("To: feedback@portal-operator.example", message.ToString());
                     Assert.Contains("Subject: ZalbeLor feedback: VenueDetails", message.ToString());
                     Assert.Contains("The map pin is off", message.ToString());

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Ninject;
 using Xunit;
@@ -77,7 +76,7 @@ namespace ZalbeLor.Tests
             if (!_server.HasExited)
             {
                 _server.Kill();
-                _server.WaitForExit();
+                _server.WaitForExit(10000);
             }
         }
 
@@ -97,9 +96,9 @@ namespace ZalbeLor.Tests
         /// Answers the dialog with this title as a person would: keys go to its default button
         /// (Return: Yes or OK), or to the next one first (Tab Return: No), until it is gone.
         /// </summary>
-        public static Task Answer(string title, string keys = "Return")
+        public static Background Answer(string title, string keys = "Return")
         {
-            return Task.Run(() =>
+            return new Background("an answer to the dialog " + title, () =>
             {
                 bool answered = false;
                 for (int i = 0; i < 100; i++)
@@ -138,9 +137,12 @@ namespace ZalbeLor.Tests
             {
                 process.ErrorDataReceived += (sender, e) => { };
                 process.BeginErrorReadLine();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
+                if (!process.WaitForExit(10000))
+                {
+                    process.Kill();
+                    throw new TimeoutException(program + " " + arguments + " did not end");
+                }
+                return process.StandardOutput.ReadToEnd();
             }
         }
 
@@ -179,6 +181,43 @@ namespace ZalbeLor.Tests
                 dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             }
             return dir;
+        }
+    }
+
+    /// <summary>
+    /// Work on a thread of its own, so that no busy thread pool can hold it up (the program's
+    /// dialogs hold thread-pool threads), awaited for a bounded time.
+    /// </summary>
+    public class Background
+    {
+        private readonly string _awaited;
+        private readonly Thread _thread;
+        private Exception _fault;
+
+        public Background(string awaited, Action work)
+        {
+            _awaited = awaited;
+            _thread = new Thread(() =>
+            {
+                try
+                {
+                    work();
+                }
+                catch (Exception ex)
+                {
+                    _fault = ex;
+                }
+            }) {IsBackground = true};
+            _thread.Start();
+        }
+
+        public void Wait()
+        {
+            Assert.True(_thread.Join(TimeSpan.FromSeconds(90)), "Still waiting for " + _awaited);
+            if (_fault != null)
+            {
+                throw new InvalidOperationException("Waiting for " + _awaited + ": " + _fault.Message, _fault);
+            }
         }
     }
 
