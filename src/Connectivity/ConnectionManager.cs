@@ -357,7 +357,9 @@ namespace ZalbeLor.Connectivity
                     {
                         // This runs on every refresh, including those triggered from
                         // internet-check callbacks. A "new network" prompt can therefore hold up
-                        // that check until the user answers.
+                        // that check until the user answers. A Yes adds the profile through the
+                        // assigned interface, which is set first.
+                        _assignedWlanInterface = wlanInterfaces[0];
                         CheckForUnprofiledCloudNetwork(wlanInterfaces[0]);
                     }
                 }

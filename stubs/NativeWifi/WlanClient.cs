@@ -57,6 +57,7 @@ namespace ZalbeLor.Connectivity.NativeWifi
                 _stateFileWatch.Changed += CheckStateFile;
                 _stateFileWatch.Created += CheckStateFile;
                 _stateFileWatch.Deleted += CheckStateFile;
+                _stateFileWatch.Renamed += CheckStateFile;
                 _stateFileWatch.EnableRaisingEvents = true;
             }
 

@@ -22,11 +22,11 @@ namespace ZalbeLor.Tests
         private static Events Start(Stands stands, out ObservedConnectionManager connectionManager,
                                     params string[] validSsids)
         {
-            stands.Kernel.Rebind<IConnectionManager>().To<ObservedConnectionManager>().InSingletonScope();
-            connectionManager = (ObservedConnectionManager) stands.Kernel.Get<IConnectionManager>();
             var ssids = new StringCollection();
             ssids.AddRange(validSsids.Length > 0 ? validSsids : new[] {OperatorSsid});
             Settings.Default.ValidSSIDList = ssids;
+            stands.Kernel.Rebind<IConnectionManager>().To<ObservedConnectionManager>().InSingletonScope();
+            connectionManager = (ObservedConnectionManager) stands.Kernel.Get<IConnectionManager>();
             return Watch(connectionManager);
         }
 
@@ -122,16 +122,18 @@ namespace ZalbeLor.Tests
         {
             using (var stands = new Stands("connected=ZalbeLor Free WiFi\nvisible=ZalbeLor Free WiFi\nvisible=CoffeeShop\n"))
             {
-                ObservedConnectionManager connectionManager;
-                Events events = Start(stands, out connectionManager, OperatorSsid, "ZalbeLor Hotel", "ZalbeLor Lounge");
-
-                // The status check asks about the visible operator network; the user says yes.
-                Stands.Answer("New network found");
-                Assert.Equal(ConnectionStatus.WifiCloudRequiresLogin, Refresh(connectionManager, events).ConnectionStatus);
+                // With the SSID list saved, the new ConnectionManager asks about the visible
+                // operator network; the user says yes.
+                ObservedConnectionManager connectionManager = null;
+                Events events = null;
+                var answered = Stands.Answer("New network found");
+                new Background("the ConnectionManager", () =>
+                    events = Start(stands, out connectionManager, OperatorSsid, "ZalbeLor Hotel", "ZalbeLor Lounge")).Wait();
+                answered.Wait();
                 Assert.Equal(new[] {OperatorSsid}, connectionManager.Profiles());
 
                 // An operator network that already has a profile is not asked about again.
-                Refresh(connectionManager, events);
+                Assert.Equal(ConnectionStatus.WifiCloudRequiresLogin, Refresh(connectionManager, events).ConnectionStatus);
 
                 connectionManager.UpdateWiFiConnectionProfiles(
                     Settings.Default.ValidSSIDList.Cast<string>().Select(ssid => new CloudSsid {Ssid = ssid}));
