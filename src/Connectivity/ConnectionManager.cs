@@ -366,8 +366,8 @@ namespace ZalbeLor.Connectivity
                 catch (Win32Exception ex)
                 {
                     // For native error 6, the binding is rebuilt and the interfaces are read once
-                    // more. Any other error, or a second failure, returns false without changing
-                    // the assigned interface.
+                    // more. Any other error, or a second failure, returns false; the assigned
+                    // interface has changed only if the error came after the interfaces were read.
                     if (ex.NativeErrorCode == 6)
                     {
                         try
