@@ -39,6 +39,11 @@ namespace ZalbeLor.Tests
 
         public Stands(string wifiState = "connected=ZalbeLor Free WiFi\n")
         {
+            // The program's calls run with no synchronization context, as in its start. Under
+            // xunit's, a test would wait at its end for every WebClient operation started in it,
+            // and Mono never completes the one a busy WebClient refuses (UpdateManager's "An
+            // update check is already occuring.").
+            SynchronizationContext.SetSynchronizationContext(null);
             string dir = Path.Combine(Path.GetTempPath(), "zalbelor-test-" + Guid.NewGuid().ToString("N"));
             DataDir = Path.Combine(dir, "data");
             Directory.CreateDirectory(DataDir);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Ninject;
 using Xunit;
+using ZalbeLor.Connectivity;
 using ZalbeLor.Properties;
 using ZalbeLor.UpdateManagement;
 
@@ -90,6 +91,12 @@ namespace ZalbeLor.Tests
         {
             using (var stands = new Stands())
             {
+                // Each check's outcome is awaited before the next check: one still running would
+                // refuse the next, or reset the notification state after it.
+                var updateClient = new FCWebclient();
+                var checks = new Events();
+                updateClient.DownloadStringCompleted += (sender, e) => checks.Add("UpdateChecked", e);
+                stands.Kernel.Bind<IFCWebclient>().ToConstant(updateClient).WhenInjectedInto<UpdateManager>();
                 var events = new Events();
                 IUpdateManager updateManager = Start(stands, events);
                 File.WriteAllText(Path.Combine(stands.DataDir, "ssids.json"), "[]");
@@ -102,10 +109,12 @@ namespace ZalbeLor.Tests
                 Assert.Equal("No SSIDs Found", events.Next<string>("SsidsFailed"));
                 Assert.Empty(Settings.Default.ValidSSIDList);
                 answered.Wait();
+                checks.Next<object>("UpdateChecked");
 
                 File.WriteAllText(Path.Combine(stands.DataDir, "ssids.json"), "<html>Log in</html>");
                 updateManager.CheckForUpdateAsBackgroundProcess(true);
                 Assert.Equal("Error parsing SSIDs", events.Next<string>("SsidsFailed"));
+                checks.Next<object>("UpdateChecked");
 
                 // With the server gone the SSID list cannot be fetched.
                 stands.StopServer();
