@@ -223,6 +223,10 @@ namespace ZalbeLor.Connectivity
             {
                 Logger.Debug("Launching landing page with url: " + _landingPageUrl);
 
+                if (_landingPageProcess != null)
+                {
+                    _landingPageProcess.Dispose();
+                }
                 _landingPageProcess = new Process();
 
                 string browserPath;
@@ -272,6 +276,7 @@ namespace ZalbeLor.Connectivity
                 var state = new HttpRequestState {Request = webRequest};
 
                 Logger.Debug("Making internet check request to server....");
+                HttpRequestReset.Reset();
 
                 IAsyncResult result = webRequest.BeginGetResponse(InternetCheckClientDownloadStringCompleted, state);
 
@@ -623,6 +628,7 @@ namespace ZalbeLor.Connectivity
                     //Windows not managing WIFI
                     FinalizeInternetCheckResult(ConnectionStatus.WindowsNotManagingWifi, InternetStatus.Disconnected,
                                                 false);
+                    HttpRequestReset.Set();
                 }
                 else if (_assignedWlanInterface == null)
                 {
@@ -650,6 +656,7 @@ namespace ZalbeLor.Connectivity
                                             webResponse.StatusCode == HttpStatusCode.Found
                                                 ? InternetStatus.Redirect
                                                 : InternetStatus.Connected, false);
+                HttpRequestReset.Set();
                 webResponse.Close();
 
                 return;
