@@ -13,6 +13,7 @@ namespace ZalbeLor.Connectivity
         /// DownloadStringCompleted.
         /// </summary>
         void DownloadStringAsync(Uri urlToDownloadFrom);
+        void UploadStringAsync(Uri address, string method, string data);
 
         event DownloadStringCompletedEventHandler DownloadStringCompleted;
         event UploadStringCompletedEventHandler UploadStringCompleted;

@@ -5,8 +5,9 @@ One small server plays the operator's captive-portal gateway (WISPr 1.0) and its
   connect.portal-operator.example      the connection test: a 302 to the landing page, its body
                                        DATA_DIR/portal.html (the WISPr Redirect block), until this
                                        client has logged in, and 200 after
-  hospitality.portal-operator.example  /login (WISPr AuthenticationReply), /logoff (LogoffReply),
-                                       /landing and /abort as plain pages
+  hospitality.portal-operator.example  /login (WISPr AuthenticationReply to the login form in the
+                                       POST body, which has to name its OriginatingServer),
+                                       /logoff (LogoffReply), /landing and /abort as plain pages
   api.portal-operator.example          /ssids and /hotspots, served from DATA_DIR/ssids.json and
                                        DATA_DIR/hotspots.json
   www.portal-operator.example          /appcast.xml from DATA_DIR/appcast.xml, /products as a page
@@ -63,10 +64,8 @@ class Handler(BaseHTTPRequestHandler):
     def do_GET(self):
         url = urllib.parse.urlsplit(self.path)
         host = (url.hostname or self.headers.get("Host", "")).split(":")[0]
-        params = urllib.parse.parse_qs(url.query)
         length = int(self.headers.get("Content-Length") or 0)
-        if length:
-            params.update(urllib.parse.parse_qs(self.rfile.read(length).decode()))
+        params = urllib.parse.parse_qs(self.rfile.read(length).decode()) if length else {}
         client = self.client_address[0]
         route = (host, url.path)
 
@@ -79,7 +78,9 @@ class Handler(BaseHTTPRequestHandler):
             if user.startswith("MYCLOUD/"):
                 user = user[len("MYCLOUD/"):]
             account = accounts().get(user)
-            if client in logged_in:
+            if not params.get("OriginatingServer"):
+                code, message, logoff = 255, "NO_ORIGINATING_SERVER", ""
+            elif client in logged_in:
                 code, message, logoff = 100, "ALREADY_LOGGED_IN", ""
             elif account is None or account[0] != params.get("Password", [""])[0]:
                 code, message, logoff = 100, "INVALID_ACCOUNT", ""

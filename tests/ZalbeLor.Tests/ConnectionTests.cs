@@ -94,6 +94,13 @@ namespace ZalbeLor.Tests
                 Assert.Equal(ConnectionStatus.WifiCloud, status.ConnectionStatus);
                 Assert.Equal(InternetStatus.Connected, status.InternetStatus);
                 Assert.True(status.LoginLogoutActionAvailable);
+
+                // After a restart the logoff URL that the login stored still offers a logoff.
+                using (var restarted = new StandardKernel(new ZalbeLorModule()))
+                {
+                    var again = restarted.Get<IConnectionManager>();
+                    Assert.True(Refresh(again, Watch(again)).LoginLogoutActionAvailable);
+                }
             }
         }
 
@@ -230,6 +237,9 @@ namespace ZalbeLor.Tests
                 Settings.Default.LastIdentifiedLoginUrl = "http://hospitality.portal-operator.example/landing";
                 wisprClient.Login("alice", "secret");
                 Assert.Equal(WisprClientError.InvalidResponse, events.Next<WisprClientError>("LoginFailed"));
+
+                // With no handler for its outcome, a logoff with no logoff URL fails quietly.
+                wisprClient.Logoff();
             }
         }
     }

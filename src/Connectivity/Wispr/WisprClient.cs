@@ -79,7 +79,7 @@ namespace ZalbeLor.Connectivity.Wispr
 
         public bool LogoutIsPossible()
         {
-            return _logoffUrl != null && Settings.Default.LastIdentifiedLogoutUrl != null;
+            return _logoffUrl != null || Settings.Default.LastIdentifiedLogoutUrl != null;
         }
 
         public bool UpdateWisprConfig(WISPAccessGatewayParam wisprTags)
@@ -199,27 +199,24 @@ namespace ZalbeLor.Connectivity.Wispr
 
             var requestQueryString = "button=Login&UserName=MYCLOUD/" + Uri.EscapeDataString(username ?? string.Empty) +
                                      "&Password=" + Uri.EscapeDataString(password ?? string.Empty) +
-                                     "&FNAME=0&OriginatingServer=" + _loginUrl;
+                                     "&FNAME=0&OriginatingServer=" + logonUrl;
 
-            var wc = new WebClient {Encoding = Encoding.UTF8};
-            wc.Headers.Add("User-Agent", UserAgentStringBuilder.GetUserAgentString());
-            wc.Headers["Content-Type"] = "application/x-www-form-urlencoded";
-            wc.UploadStringCompleted += WcUploadStringCompleted;
             Logger.Info("Sending request to " + logonUrl);
             try
             {
                 if (logonUrl.ToString().Contains("?"))
                 {
-                    wc.UploadStringAsync(new Uri(logonUrl + "&" + requestQueryString), WebRequestMethods.Http.Post);
+                    _logOnClient.UploadStringAsync(logonUrl, WebRequestMethods.Http.Post, requestQueryString);
                 }
                 else
                 {
-                    wc.UploadStringAsync(logonUrl, WebRequestMethods.Http.Post, requestQueryString);
+                    _logOnClient.UploadStringAsync(logonUrl, WebRequestMethods.Http.Post, requestQueryString);
                 }
             }
             catch (WebException ex)
             {
                 Logger.WarnException("Login failed", ex);
+                Busy = false;
                 OnLoginFailed(WisprClientError.NetworkError);
 
                 // Reset cached login URL
@@ -266,22 +263,34 @@ namespace ZalbeLor.Connectivity.Wispr
 
         private void OnLoginCompleted(WisprCompletedEventArgs e)
         {
-            LoginCompleted(this, e);
+            if (LoginCompleted != null)
+            {
+                LoginCompleted(this, e);
+            }
         }
 
         private void OnLoginFailed(WisprClientError e)
         {
-            LoginFailed(this, e);
+            if (LoginFailed != null)
+            {
+                LoginFailed(this, e);
+            }
         }
 
         private void OnLogoffCompleted(WisprCompletedEventArgs e)
         {
-            LogoffCompleted(this, e);
+            if (LogoffCompleted != null)
+            {
+                LogoffCompleted(this, e);
+            }
         }
 
         private void OnLogoffFailed(WisprClientError e)
         {
-            LogoffFailed(this, e);
+            if (LogoffFailed != null)
+            {
+                LogoffFailed(this, e);
+            }
         }
 
         #endregion
