@@ -60,9 +60,9 @@ namespace ZalbeLor.UpdateManagement
                 Failed(this, "Error parsing SSIDs");
                 return;
             }
-            // Completed is raised only with at least one entry. An empty list goes to Failed, so
-            // the saved list is never replaced by an empty one.
-            if (ssids.Count == 0) {
+            // Completed is raised only with at least one entry. An empty list or a JSON null goes
+            // to Failed, so the saved list is never replaced by an empty one.
+            if (ssids == null || ssids.Count == 0) {
                 Failed(this, "No SSIDs Found");
                 return;
             }

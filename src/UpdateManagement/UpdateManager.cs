@@ -110,10 +110,10 @@ namespace ZalbeLor.UpdateManagement
 
             var daysSinceDeclinedUpdate = DateTime.Now.Subtract(Settings.Default.LastAppUpdateDecline);
             Logger.Debug("Last declined app update was " + daysSinceDeclinedUpdate.Days + " days, " + daysSinceDeclinedUpdate.Hours + " hours and " + daysSinceDeclinedUpdate.Minutes + " minutes ago.");
-            // A check runs on the first call, while the state is UserInitiatedCheckOnly, or when
-            // Days exceeds 1. A decline 1 day and 23 hours ago gives Days = 1 and no check; 2 full
-            // days gives one.
-            if (_firstCheck || _notificationState == UpdateNotificationState.UserInitiatedCheckOnly || daysSinceDeclinedUpdate.Days > 1)
+            // A check runs on the first call, while the state is AlwaysShow (as a forced call sets
+            // it), or when Days exceeds 1. A decline 1 day and 23 hours ago gives Days = 1 and no
+            // check; 2 full days gives one.
+            if (_firstCheck || _notificationState == UpdateNotificationState.AlwaysShow || daysSinceDeclinedUpdate.Days > 1)
             {
                 _firstCheck = false;
                 Logger.Debug("Checking for updates from {0}", _updateCheckUrl);
@@ -135,9 +135,9 @@ namespace ZalbeLor.UpdateManagement
             if (e.Error != null)
             {
                 Logger.WarnException("Failed to check for updates: ", e.Error);
-                // The failure is shown only when the state was UserInitiatedCheckOnly. The state
-                // is then reset to that value whatever it was.
-                if (_notificationState == UpdateNotificationState.UserInitiatedCheckOnly)
+                // The failure is shown only when the state was AlwaysShow, as a forced check sets
+                // it. The state is then reset to UserInitiatedCheckOnly whatever it was.
+                if (_notificationState == UpdateNotificationState.AlwaysShow)
                 {
                     MessageBox.Show(_languageStrings.GetString("UpdateManager_NoUpdates"), _languageStrings.GetString("UpdateManager_NoUpdatesTitle"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }

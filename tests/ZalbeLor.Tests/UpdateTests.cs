@@ -66,6 +66,11 @@ namespace ZalbeLor.Tests
                     Thread.Sleep(100);
                 }
                 Assert.True(DateTime.Now - Settings.Default.LastAppUpdateDecline < TimeSpan.FromMinutes(1));
+
+                // Forced, the check is made even so soon after the decline.
+                answered = Stands.Answer("Update available", "Tab Return");
+                updateManager.CheckForUpdateAsBackgroundProcess(true);
+                answered.Wait();
             }
         }
 
@@ -102,24 +107,33 @@ namespace ZalbeLor.Tests
                 File.WriteAllText(Path.Combine(stands.DataDir, "ssids.json"), "[]");
                 File.Delete(Path.Combine(stands.DataDir, "appcast.xml"));
 
-                // A check the user did not ask for says that no update could be had.
-                var answered = Stands.Answer("No update");
+                // A check the user did not ask for fails with no dialog, which would hold up its
+                // end.
                 updateManager.CheckForUpdateAsBackgroundProcess(false);
 
                 Assert.Equal("No SSIDs Found", events.Next<string>("SsidsFailed"));
                 Assert.Empty(Settings.Default.ValidSSIDList);
-                answered.Wait();
                 checks.Next<object>("UpdateChecked");
 
+                File.WriteAllText(Path.Combine(stands.DataDir, "ssids.json"), "null");
+                updateManager.CheckForUpdateAsBackgroundProcess(false);
+                Assert.Equal("No SSIDs Found", events.Next<string>("SsidsFailed"));
+                checks.Next<object>("UpdateChecked");
+
+                // A check the user asked for says that no update could be had.
+                var answered = Stands.Answer("No update");
                 File.WriteAllText(Path.Combine(stands.DataDir, "ssids.json"), "<html>Log in</html>");
                 updateManager.CheckForUpdateAsBackgroundProcess(true);
                 Assert.Equal("Error parsing SSIDs", events.Next<string>("SsidsFailed"));
+                answered.Wait();
                 checks.Next<object>("UpdateChecked");
 
                 // With the server gone the SSID list cannot be fetched.
+                answered = Stands.Answer("No update");
                 stands.StopServer();
                 updateManager.CheckForUpdateAsBackgroundProcess(true);
                 Assert.Equal("Network error", events.Next<string>("SsidsFailed"));
+                answered.Wait();
             }
         }
     }
