@@ -204,14 +204,7 @@ namespace ZalbeLor.Connectivity.Wispr
             Logger.Info("Sending request to " + logonUrl);
             try
             {
-                if (logonUrl.ToString().Contains("?"))
-                {
-                    _logOnClient.UploadStringAsync(logonUrl, WebRequestMethods.Http.Post, requestQueryString);
-                }
-                else
-                {
-                    _logOnClient.UploadStringAsync(logonUrl, WebRequestMethods.Http.Post, requestQueryString);
-                }
+                _logOnClient.UploadStringAsync(logonUrl, WebRequestMethods.Http.Post, requestQueryString);
             }
             catch (WebException ex)
             {
