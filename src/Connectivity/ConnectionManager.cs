@@ -278,7 +278,7 @@ namespace ZalbeLor.Connectivity
                 Logger.Debug("Making internet check request to server....");
                 HttpRequestReset.Reset();
 
-                IAsyncResult result = webRequest.BeginGetResponse(InternetCheckClientDownloadStringCompleted, state);
+                IAsyncResult result = webRequest.BeginGetResponse(InternetCheckClient_ResponseCallback, state);
 
                 Logger.Debug("Waiting for server response...");
                 // The wait runs once, after 10000 ms. On timeout the callback aborts the request,
@@ -610,7 +610,7 @@ namespace ZalbeLor.Connectivity
                                                                                  loginLogoutActionAvailable));
         }
 
-        private void InternetCheckClientDownloadStringCompleted(IAsyncResult result)
+        private void InternetCheckClient_ResponseCallback(IAsyncResult result)
         {
             var state = (HttpRequestState) result.AsyncState;
             HttpWebRequest webRequest = state.Request;

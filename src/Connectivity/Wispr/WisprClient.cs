@@ -20,7 +20,7 @@ namespace ZalbeLor.Connectivity.Wispr
 
         #endregion
 
-        public static bool TrustAllCertificatesCallback(object sender,
+        public static bool RejectUntrustedCertificatesCallback(object sender,
           System.Security.Cryptography.X509Certificates.X509Certificate cert,
           System.Security.Cryptography.X509Certificates.X509Chain chain,
           System.Net.Security.SslPolicyErrors errors)
@@ -40,7 +40,7 @@ namespace ZalbeLor.Connectivity.Wispr
             _logOnClient.Headers.Add("User-Agent", UserAgentStringBuilder.GetUserAgentString());
             _logOnClient.Headers["Content-Type"] = "application/x-www-form-urlencoded";
             _logOnClient.Encoding = Encoding.UTF8;
-            _logOnClient.UploadStringCompleted += WcUploadStringCompleted;
+            _logOnClient.UploadStringCompleted += LogOnClientUploadStringCompleted;
 
             _logOffClient = newLogOffClient;
             _logOffClient.Headers.Add("User-Agent", UserAgentStringBuilder.GetUserAgentString());
@@ -51,7 +51,7 @@ namespace ZalbeLor.Connectivity.Wispr
             if (!CloudDefinitions.IsProduction)
             {
                 Logger.Debug("This is a non-production build - setting ZalbeLor to log SSL certificate validation failures");
-                ServicePointManager.ServerCertificateValidationCallback = TrustAllCertificatesCallback;
+                ServicePointManager.ServerCertificateValidationCallback = RejectUntrustedCertificatesCallback;
             }
         }
 
@@ -218,7 +218,7 @@ namespace ZalbeLor.Connectivity.Wispr
             }
         }
 
-        private void WcUploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
+        private void LogOnClientUploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
             Busy = false;
             if (e.Error != null)
