@@ -483,8 +483,8 @@ namespace ZalbeLor.Connectivity
             // name equals the SSID, which is what SsidExistsInProfiles matches on.
             var msmSecurityAuthEncryption = new WLANProfileMSMSecurityAuthEncryption
                                                 {useOneX = false, authentication = "open", encryption = "none"};
-            var mmsSecurity = new WLANProfileMSMSecurity {authEncryption = msmSecurityAuthEncryption};
-            var msm = new WLANProfileMSM {security = mmsSecurity};
+            var msmSecurity = new WLANProfileMSMSecurity {authEncryption = msmSecurityAuthEncryption};
+            var msm = new WLANProfileMSM {security = msmSecurity};
             var wlanProfile = new WLANProfile {SSIDConfig = ssidConfig, MSM = msm, connectionType = "ESS", name = ssid};
 
             var sw = new StringWriter();
@@ -879,7 +879,7 @@ namespace ZalbeLor.Connectivity
             LogoffAttemptCompleted(this, logoutCompleted);
         }
 
-        private void WlanInterface_WlanConnectionNotification(WlanNotificationData notifct, WlanConnectionNotificationData connNotifyData)
+        private void WlanInterface_WlanConnectionNotification(WlanNotificationData notifyData, WlanConnectionNotificationData connNotifyData)
         {
             RefreshConnectionStatus("WlanInterfaceConnectionNotification");
         }
@@ -888,7 +888,7 @@ namespace ZalbeLor.Connectivity
         /// Adds profiles only for SSIDs with no profile of the same name. It does nothing without
         /// an assigned interface.
         /// </summary>
-        public void UpdateWiFiConnectionProfiles(IEnumerable<CloudSsid> cloudSsiDs)
+        public void UpdateWiFiConnectionProfiles(IEnumerable<CloudSsid> cloudSsids)
         {
             if (_assignedWlanInterface == null)
             {
@@ -896,7 +896,7 @@ namespace ZalbeLor.Connectivity
             }
 
             WlanProfileInfo[] existingProfiles = _assignedWlanInterface.GetProfiles();
-            foreach (CloudSsid cloudSsid in cloudSsiDs)
+            foreach (CloudSsid cloudSsid in cloudSsids)
             {
                 if (SsidExistsInProfiles(cloudSsid.Ssid, existingProfiles))
                 {

@@ -9,7 +9,7 @@ namespace ZalbeLor.UpdateManagement
     /// 
     /// Presents a deserialised list of cloud SSIDs.
     /// </summary>
-    public delegate void CloudSsidClientCompletedEventHandler(object sender, List<CloudSsid> cloudSsiDs);
+    public delegate void CloudSsidClientCompletedEventHandler(object sender, List<CloudSsid> cloudSsids);
 
     /// <summary>
     /// A delegate that is called when the client fails to fetch its data.

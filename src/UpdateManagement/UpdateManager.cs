@@ -58,10 +58,10 @@ namespace ZalbeLor.UpdateManagement
             _notificationState = UpdateNotificationState.UserInitiatedCheckOnly;
         }
 
-        void SsidUpdate_Completed(object sender, List<CloudSsid> cloudSsiDs) {
+        void SsidUpdate_Completed(object sender, List<CloudSsid> cloudSsids) {
             var ssids = new StringCollection();
-            foreach (var cloudSsiD in cloudSsiDs) {
-                ssids.Add(cloudSsiD.Ssid);
+            foreach (var cloudSsid in cloudSsids) {
+                ssids.Add(cloudSsid.Ssid);
             }
 
             // The list is joined only when debug logging is on. The trailing separator is then

@@ -7,6 +7,6 @@ namespace ZalbeLor.UpdateManagement.UpdateResponses
     /// </summary>
     interface IUpdateResponse
     {
-        bool displayResponseDialog(Boolean displayOnlyForUpdateAvailable);
+        bool displayResponseDialog(Boolean showEvenIfNoUpdate);
     }
 }
