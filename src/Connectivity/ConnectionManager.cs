@@ -229,8 +229,7 @@ namespace ZalbeLor.Connectivity
                 }
                 _landingPageProcess = new Process();
 
-                string browserPath;
-                browserPath = GetDefaultBrowser();
+                string browserPath = GetDefaultBrowser();
 
                 // The browser executable is started directly, not the URL, so the Process is the
                 // browser. Its Exited event then clears _landingPageIsOpen.
@@ -937,8 +936,7 @@ namespace ZalbeLor.Connectivity
             }
             foreach (char c in asciiString)
             {
-                int tmp = c;
-                hexString += String.Format("{0:x2}", Convert.ToUInt32(tmp.ToString()));
+                hexString += String.Format("{0:x2}", (int) c);
             }
 
 

@@ -51,10 +51,9 @@ namespace ZalbeLor.UpdateManagement
                 Failed(this, _languageStrings.GetString("NetworkError"));
                 return;
             }
-            var result = e.Result;
             List<CloudSsid> ssids;
             try {
-                ssids = JsonConvert.DeserializeObject<List<CloudSsid>>(result);
+                ssids = JsonConvert.DeserializeObject<List<CloudSsid>>(e.Result);
             }
             catch (Exception) {
                 Failed(this, "Error parsing SSIDs");

@@ -145,8 +145,7 @@ namespace ZalbeLor.Connectivity.Wispr
                 OnLogoffFailed(WisprClientError.NetworkError);
                 return;
             }
-            var response = e.Result;
-            var xml = WisprUtil.getWisprXML(response);
+            var xml = WisprUtil.getWisprXML(e.Result);
             if (xml == null)
             {
                 OnLogoffFailed(WisprClientError.InvalidResponse);
@@ -232,8 +231,7 @@ namespace ZalbeLor.Connectivity.Wispr
                 OnLoginFailed(WisprClientError.NetworkError);
                 return;
             }
-            var response = e.Result;
-            var xml = WisprUtil.getWisprXML(response);
+            var xml = WisprUtil.getWisprXML(e.Result);
             if (xml == null)
             {
                 Logger.Debug("XML could not be parsed");
