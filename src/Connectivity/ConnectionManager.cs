@@ -627,19 +627,17 @@ namespace ZalbeLor.Connectivity
                     //Windows not managing WIFI
                     FinalizeInternetCheckResult(ConnectionStatus.WindowsNotManagingWifi, InternetStatus.Disconnected,
                                                 false);
-                    HttpRequestReset.Set();
                 }
                 else if (_assignedWlanInterface == null)
                 {
                     FinalizeInternetCheckResult(ConnectionStatus.WifiAdapterNotAvailable, InternetStatus.Disconnected,
                                                 false);
-                    HttpRequestReset.Set();
                 }
                 else
                 {
                     FinalizeInternetCheckResult(ConnectionStatus.NoConnection, InternetStatus.Disconnected, false);
-                    HttpRequestReset.Set();
                 }
+                HttpRequestReset.Set();
 
                 return;
             }
